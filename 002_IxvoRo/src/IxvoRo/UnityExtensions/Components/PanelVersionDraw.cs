@@ -1,0 +1,22 @@
+using TMPro;
+using UnityEngine;
+
+namespace IxvoRo.UnityExtensions.Components
+{
+    public class PanelVersionDraw : MonoBehaviour
+    {
+        [SerializeField] private TextMeshProUGUI textVersion;
+        [SerializeField, TextArea] private string displayText;
+
+        void Start()
+        {
+            if (textVersion)
+            {
+                // Every literal <VERSION> token is replaced with the player version. A null
+                // displayText throws.
+                var result = displayText.Replace("<VERSION>", Application.version);
+                textVersion.text = result;
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace Game.Itemization.Powers
+{
+    /// <summary>
+    /// Activating and removing this power do nothing; only its entry in activePowers and its type
+    /// count.
+    /// </summary>
+    public class DeadManSwitch : BasePower
+    { // BSP - Dead Man Switch
+        public override PowerType GetPowerType => PowerType.DeadManSwitch;
+        
+        public override void ActivatePower(Player playerOwner)
+        {
+        }
+
+        public override void RemovePower(Player playerOwner)
+        {
+        }
+    }
+}
