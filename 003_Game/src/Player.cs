@@ -1,6 +1,5 @@
 using System;
 using Game.Itemization;
-using Game.Itemization.Weapons;
 using Game.UI;
 using IxvoRo.Networking.Core;
 using IxvoRo.UnityExtensions;
@@ -443,7 +442,8 @@ namespace Game
                         Source = this
                     };
                     
-                    if (cast.collider.TryGetComponent(out IDamageable damageable))
+                    // The blast spares the player whose death set it off.
+                    if (cast.collider.TryGetComponent(out IDamageable damageable) && !ReferenceEquals(damageable, this))
                     {
                         damageable.DealDamage(damage);
                     }

@@ -1,7 +1,6 @@
 using IxvoRo.Networking.Core;
 using IxvoRo.Networking.ObjectHandlers;
 using IxvoRo.Networking.Serialization;
-using IxvoRo.Networking.Utils;
 using Unity.Netcode;
 using UnityEngine;
 

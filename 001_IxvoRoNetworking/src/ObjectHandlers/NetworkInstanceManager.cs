@@ -52,13 +52,20 @@ namespace IxvoRo.Networking.ObjectHandlers
 		{
 			if (this.IsSparta())
 			{
-				
+				NetworkInstance prefab = networkPrefabs.Find(instance => instance.Identify == packet.PrefabInstanceId);
+				NetworkInstance copy = Instantiate(prefab);
+				SpawnedInstances ??= new Dictionary<int, NetworkInstance>();
+				SpawnedInstances[copy.GetInstanceID()] = copy;
 			}
 		}
 		
 		public static void Spawn(INetworkDynamicSpawn instance)
 		{
-			
+			handler.SendToServer(new PacketSpawnInstance
+			{
+				Sender = Unity.Netcode.NetworkManager.Singleton.LocalClientId,
+				PrefabInstanceId = instance.Identify
+			});
 		}
 	}
 }

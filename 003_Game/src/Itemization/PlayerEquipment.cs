@@ -69,15 +69,12 @@ namespace Game.Itemization
 
         void WeaponLevelUp(int rngIndex) // nie wykminiłem co to do końca robi ale chyba dodaje broń do ekwipunku
         {
-            // The post-increment gives the old level: the first pickup (0 to 1) only unlocks the
-            // slot, and later pickups call LevelUp.
+            // The post-increment gives the old level; every pickup, the first (0 to 1) included,
+            // calls LevelUp, which makes the slot equippable.
             int resault = equippedWeapons[rngIndex]++; // ojj dodaje (++) do ekwipunku
             WeaponType weapon = weapons[(WeaponType.WeaponSlotType)rngIndex];
             
-            if (resault > 0)
-            {
-                weapon.LevelUp();
-            }
+            weapon.LevelUp();
 
             if (IsOwner)
                 PanelGameplay.Singleton.DrawCollected(weapon);

@@ -33,6 +33,11 @@ namespace IxvoRo.UnityExtensions
         public static async Task WaitForEndFrameAsync()
         {
             var awaiter = new WaitForEndOfFrameTask();
+            while (awaiter.keepWaiting)
+            {
+                await WaitForNextFrameAsync();
+            }
+
             await awaiter.WaitForEndOfFrame();
         }
 
@@ -62,8 +67,8 @@ namespace IxvoRo.UnityExtensions
         }
 
         /// <summary>
-        /// The task completes only if something polls keepWaiting, such as a coroutine yielding
-        /// this object.
+        /// The task completes when keepWaiting is polled after the frame has been rendered;
+        /// WaitForEndFrameAsync polls it once a frame.
         /// </summary>
         private class WaitForEndOfFrameTask : CustomYieldInstruction
         {

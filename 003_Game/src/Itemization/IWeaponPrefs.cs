@@ -1,0 +1,6 @@
+namespace Game.Itemization
+{
+    public interface IWeaponPrefs
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Game.Itemization
+{
+    public enum PowerType
+    {
+        Heal,
+        Shield,
+        Jetpack,
+        GetHat,
+        DeadManSwitch
+    }
+}

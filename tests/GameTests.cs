@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Game;
+using Game.Itemization;
+using Game.Itemization.Powers;
+using Game.UI;
+using GameEngine.Utility;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Tests.Helpers;
+
+namespace Tests
+{
+    public class GameTests : EngineTest
+    {
+        static Player Me => GameManager.Singleton.CurrentPlayerInstance;
+        static float DropAlpha => Field<CanvasGroup>(PanelGameplay.Singleton, "dropBoxGroup").alpha;
+
+        static Scene Host(string nick = "Ala", bool keepLeaderboards = false, Action<Scene> before = null)
+        {
+            if (!keepLeaderboards && File.Exists(LeaderboardFile)) File.Delete(LeaderboardFile);
+            UnityEngine.Random.InitState(7);
+            Application.quitRequested = false;
+            var scene = Scene.Build();
+            before?.Invoke(scene);
+            Engine.RunFrame();
+            scene.Command("nick " + nick);
+            scene.Command("click createorjoin");
+            Engine.Run(0.1f);
+            return scene;
+        }
+
+        static Player Remote(Scene scene)
+        {
+            var id = scene.Network.ConnectRemoteClient();
+            return GameManager.Singleton.currentLivePlayers.Single(p => p.OwnerClientId == id);
+        }
+
+        /// <summary>Steps back from the spawn point and lets a remote player join in front of the gun.</summary>
+        static Player Target(Scene scene)
+        {
+            scene.Command("hold move 0 -1");
+            Engine.Run(0.6f);
+            scene.Command("release move");
+            return Remote(scene);
+        }
+
+        static void Shoot(Scene scene, int times)
+        {
+            for (var i = 0; i < times; i++)
+            {
+                scene.Command("press fire");
+                Engine.Run(0.3f);
+            }
+        }
+
+        [Fact]
+        public void CreateOrJoinHostsWhenNoGameAnswersAndOpensTheHud()
+        {
+            var scene = Scene.Build();
+            Engine.RunFrame();
+            scene.Command("nick Ala");
+            var log = Log(() =>
+            {
+                scene.Command("click createorjoin");
+                Engine.Run(0.1f);
+            });
+            Assert.Contains("no server answered", log);
+            Assert.True(scene.Network.IsHost);
+            var screen = scene.Screen();
+            Assert.DoesNotContain("[PanelNetwork]", screen);
+            foreach (var text in new[] { "Nick: Ala", "Health: Health: 100", "Shield: Shield: 0", "Kills: Score: 0" }) Assert.Contains(text, screen);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        }
+
+        [Fact]
+        public void SpawnGivesAWeaponWithAFadingNotice()
+        {
+            Host();
+            Assert.Equal(1, Me.equipment.equippedWeapons[0]);
+            Assert.Equal("Pistol", Field<TMPro.TextMeshProUGUI>(PanelGameplay.Singleton, "textDropName").text);
+            Assert.InRange(DropAlpha, 0.9f, 1f);
+            Engine.Run(3.1f);
+            Assert.Equal(0f, DropAlpha);
+        }
+
+        [Fact]
+        public void MoveLookAndJumpWithAJetpack()
+        {
+            var scene = Host();
+            var me = Me;
+            scene.Command("hold move 0 -1");
+            Engine.Run(1);
+            scene.Command("release move");
+            Assert.InRange(me.transform.position.z, -5.5f, -4.5f);
+            scene.Command("hold look 10 0");
+            scene.Command("release look");
+            Assert.InRange(me.transform.eulerAngles.y, 29f, 31f);
+            scene.Command("press jump");
+            Assert.Equal(0f, me.transform.position.y, 3);
+            me.UpgradeJetpack();
+            scene.Command("press jump");
+            Assert.True(me.transform.position.y > 0.1f);
+            Assert.True(Field<AudioSource>(me, "audioPlayer").isPlaying);
+            Engine.Run(2);
+            Assert.True(me.GetComponent<CharacterController>().isGrounded);
+        }
+
+        [Fact]
+        public void FireHitsAPlayerWithCooldownAmmoAndLevelScaling()
+        {
+            var scene = Host();
+            var bob = Target(scene);
+            var log = Log(() => scene.Command("press fire"));
+            Assert.Contains("You got a Hit to Player(Clone)", log);
+            Assert.Equal(92f, bob.Health.Value);
+            scene.Command("press fire");
+            Assert.Equal(92f, bob.Health.Value);
+            Engine.Run(0.3f);
+            Me.equipment.PickUpWeapon();
+            Shoot(scene, 5);
+            Assert.Equal(92f - 5 * 16, bob.Health.Value, 3);
+            Shoot(scene, 1);
+            Assert.Equal(12f, bob.Health.Value, 3);
+        }
+
+        [Fact]
+        public void ReloadRefillsAnEmptyClipAfterTheReloadTime()
+        {
+            var scene = Host();
+            var bob = Target(scene);
+            var pistol = Me.equipment.weapons[WeaponType.WeaponSlotType.pistol];
+            var sound = Field<AudioSource>(pistol, "weaponAudioSource");
+            scene.Command("press reload");
+            Assert.False(pistol.weaponReloading);
+            Shoot(scene, 6);
+            scene.Command("press reload");
+            Assert.True(pistol.weaponReloading);
+            Assert.Equal("reload", sound.clip.name);
+            Assert.True(sound.isPlaying);
+            Engine.Run(1.6f);
+            Assert.False(pistol.weaponReloading);
+            var health = bob.Health.Value;
+            Shoot(scene, 1);
+            Assert.Equal(health - 8, bob.Health.Value, 3);
+        }
+
+        [Fact]
+        public void SwitchingWeaponsReturnsAndMovesBetweenPickedUpWeapons()
+        {
+            var scene = Host();
+            scene.Command("press next");
+            scene.Command("press previous");
+            Assert.Equal(WeaponType.WeaponSlotType.pistol, Me.equipment.CurrentEquip);
+            scene = Host(before: s =>
+            {
+                var rifle = GameObject.CreateAsset("Rifle", s.PlayerPrefab.transform).AddComponent<WeaponPistol>().Set("weaponSlotType", WeaponType.WeaponSlotType.weapon1);
+                s.PlayerPrefab.GetComponent<PlayerEquipment>().weapons.elements
+                    .Add(new UnityObjectEnumerableReference<WeaponType.WeaponSlotType, WeaponType> { type = WeaponType.WeaponSlotType.weapon1, reference = rifle });
+            });
+            var equipment = Me.equipment;
+            while (equipment.equippedWeapons.Take(2).Any(level => level == 0)) equipment.PickUpWeapon();
+            var events = new List<string>();
+            equipment.onEquip += weapon => events.Add("equip " + weapon.name);
+            equipment.onUnequip += weapon => events.Add("unequip " + weapon.name);
+            var first = equipment.weapons[equipment.CurrentEquip].name;
+            scene.Command("press next");
+            var second = equipment.weapons[equipment.CurrentEquip].name;
+            scene.Command("press previous");
+            Assert.Equal(new[] { "Pistol", "Rifle" }, new[] { first, second }.OrderBy(name => name));
+            Assert.Equal(new[] { "unequip " + first, "equip " + second, "unequip " + second, "equip " + first }, events);
+        }
+
+        [Fact]
+        public void PickupSpawnerShowsAfterItsTimeAndGivesAPickup()
+        {
+            var scene = Host();
+            var pickup = Field<GameObject>(scene.Spawner, "activePickupRepresentation");
+            Engine.Run(14.8f);
+            Assert.False(pickup.activeSelf);
+            Engine.Run(20.2f);
+            Assert.True(pickup.activeSelf);
+            Engine.Run(3.1f);
+            scene.Command("hold move 0 1");
+            Engine.Run(0.6f);
+            scene.Command("release move");
+            Assert.False(pickup.activeSelf);
+            Assert.True(DropAlpha > 0.5f);
+            var me = Me;
+            Assert.True(me.equipment.equippedWeapons[0] == 2 || me.Health.Value > 100 || me.Shield.Value > 0 || me.JetpackLevel > 0 || me.equipment.activePowers.Count > 0);
+        }
+
+        [Fact]
+        public void PowerUpsComeFromTheirReferencesWithTheirEffects()
+        {
+            Host();
+            var me = Me;
+            foreach (PowerType type in Enum.GetValues(typeof(PowerType)))
+                Assert.Equal(type, GameManager.Singleton.CreatePowerUp(type, me).GetPowerType);
+            for (var i = 0; i < 40; i++) me.equipment.UpPickUpPowerUpForPowerOfGod(me);
+            Assert.True(me.Health.Value > 100);
+            Assert.True(me.Shield.Value >= 50);
+            Assert.True(me.JetpackLevel > 0 && Field<GameObject>(me, "jetpackVisualRepresentation").activeSelf);
+            Assert.True(Field<GameObject>(me, "partyHat").activeSelf);
+            Assert.True(me.equipment.CountPower(PowerType.DeadManSwitch) > 0);
+            Assert.All(me.equipment.activePowers, power => Assert.Contains(power.GetPowerType, new[] { PowerType.GetHat, PowerType.DeadManSwitch }));
+            Assert.Contains(Field<TMPro.TextMeshProUGUI>(PanelGameplay.Singleton, "textDropName").text, new[] { "Heal", "Shield", "Jetpack", "Party hat", "Dead man's switch" });
+        }
+
+        [Fact]
+        public void DamageGoesThroughTheShieldAndDeathCreditsTheShooter()
+        {
+            var scene = Host();
+            var me = Me;
+            var bob = Remote(scene);
+            Rpc(bob, "SendPlayerNickServerRpc", "Bob");
+            var gun = bob.equipment.weapons[WeaponType.WeaponSlotType.pistol];
+            me.IncreaseShield(50);
+            me.DealDamage(new DamageAction { Source = gun, Damage = 30 });
+            Assert.Equal((20f, 100f), (me.Shield.Value, me.Health.Value));
+            me.DealDamage(new DamageAction { Source = gun, Damage = 50 });
+            Assert.Equal((0f, 76f), (me.Shield.Value, me.Health.Value));
+            var detonator = GameManager.Singleton.CreatePowerUp(PowerType.DeadManSwitch, me);
+            Rpc(me.equipment, "PowerUpCommandClientRpc", detonator.NetworkObjectId);
+            me.DealDamage(new DamageAction { Source = gun, Damage = 200 });
+            Assert.Equal(1, bob.kills.Value);
+            Assert.Equal(30f, bob.Health.Value);
+            Assert.Null(Field<GameObject>(me, "detonateOnDeathVisualRepresentation").transform.parent);
+            Assert.False(me.IsSpawned);
+            Engine.RunFrame();
+            Assert.True(me == null);
+            var screen = scene.Screen();
+            Assert.Contains("[PanelGameOver]", screen);
+            Assert.DoesNotContain("[PanelGameplay]", screen);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        }
+
+        [Fact]
+        public void LeaderboardShowsTheTopAndTheOwnRankAndKeepsLeavers()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(LeaderboardFile));
+            File.WriteAllLines(LeaderboardFile, Enumerable.Range(0, 6).Select(i => $"{{\"nick\":\"P{i}\",\"kills\":{10 - i},\"lifeTime\":1}}"));
+            var scene = Host(keepLeaderboards: true);
+            Assert.Equal(6, GameManager.Singleton.leaderboards.Count);
+            Remote(scene);
+            Engine.RunFrame();
+            var rows = Field<RectTransform>(PanelGameplay.Singleton, "contentSpawn").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text.Split(':')[0]);
+            Assert.Equal(new[] { "1. P0", "2. P1", "3. P2", "4. P3", "7. Ala" }, rows);
+            scene.Command("disconnect 1");
+            Assert.Equal(7, SavedRecords(7).Length);
+        }
+
+        [Fact]
+        public void GameOverPanelRespawnsReturnsAndQuits()
+        {
+            var scene = Host();
+            Me.InstantKill(Me);
+            scene.Command("click respawn");
+            Assert.True(Me.IsSpawned);
+            Assert.Contains("[PanelGameplay]", scene.Screen());
+            Me.InstantKill(Me);
+            Assert.False(scene.Command("click exit"));
+            Application.quitRequested = false;
+            Assert.False(scene.Command("click uninstall"));
+            scene.Command("click return");
+            Assert.False(scene.Network.IsListening);
+            Assert.Equal("[PanelNetwork]", scene.Screen().Split('\n')[0]);
+        }
+
+        [Fact]
+        public void CrosshairFollowsTheGunsRay()
+        {
+            var scene = Host();
+            var crosshair = Me.GetComponentInChildren<RaycastCrosshair>();
+            var line = Field<LineRenderer>(crosshair, "lineRenderer");
+            Assert.True(line.enabled);
+            var hit = line.GetPosition(1);
+            Assert.Equal(1f, Vector3.Distance(hit, scene.Spawner.transform.position + Vector3.up), 2);
+            Assert.Equal((Vector2)crosshair.playerCamera.WorldToScreenPoint(hit), (Vector2)PanelGameplay.Singleton.Crosshair.rectTransform.position);
+            scene.Command("hold look 60 0");
+            Assert.False(line.enabled);
+        }
+
+        [Fact]
+        public void HudShowsTheWebcamPicture()
+        {
+            Host();
+            Assert.Equal(320, Field<Image>(PanelGameplay.Singleton, "imageWebCam").sprite.texture.width);
+        }
+
+        [Fact]
+        public void RemotePlayersJoinAndLeave()
+        {
+            var scene = Host();
+            var bob = Remote(scene);
+            Assert.Equal(2, GameManager.Singleton.currentLivePlayers.Count);
+            Assert.Equal(1, bob.equipment.equippedWeapons[0]);
+            Engine.RunFrame();
+            Assert.Null(bob.GetComponentInChildren<Camera>());
+            Assert.Same(Me, GameManager.Singleton.CurrentPlayerInstance);
+            scene.Command("disconnect 1");
+            Assert.True(bob == null);
+            Assert.Single(GameManager.Singleton.currentLivePlayers);
+            Assert.Single(SavedRecords(1));
+        }
+    }
+}
