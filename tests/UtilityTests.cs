@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using Example;
 using GameEngine.Components;
 using GameEngine.Utility;
@@ -144,7 +143,7 @@ namespace Tests
             var seconds = UnityExtension.WaitSecondsAsync(0.01f);
             for (var i = 0; i < 500 && !seconds.IsCompleted; i++)
             {
-                Task.Delay(2).Wait();
+                System.Threading.Thread.Sleep(2);
                 Engine.RunFrame();
             }
             Assert.True(seconds.IsCompleted);

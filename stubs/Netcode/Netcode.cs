@@ -120,8 +120,6 @@ namespace Unity.Netcode
 
     public class NetworkClient
     {
-        public ulong ClientId { get; internal set; }
-        public NetworkObject PlayerObject { get; internal set; }
         public List<NetworkObject> OwnedObjects { get; internal set; }
     }
 
@@ -154,8 +152,6 @@ namespace Unity.Netcode
 
         public NetworkClient LocalClient => new NetworkClient
         {
-            ClientId = LocalClientId,
-            PlayerObject = SpawnManager.GetPlayerNetworkObject(LocalClientId),
             OwnedObjects = SpawnManager.spawned.Where(o => o.OwnerClientId == LocalClientId).ToList(),
         };
 

@@ -209,8 +209,6 @@ namespace UnityEngine
             return new Coroutine();
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner) => routines.RemoveAll(r => r.owner == owner);
-
         static bool Step(Routine routine)
         {
             routine.steppedFrame = Time.frameCount;

@@ -18,7 +18,7 @@ namespace UnityEngine
             for (; type != null && type != typeof(Object) && type != typeof(object); type = type.BaseType)
                 foreach (var field in type.GetFields(InstanceFields))
                     if ((field.IsPublic && !field.IsInitOnly || field.IsDefined(typeof(SerializeField)))
-                        && !field.IsNotSerialized && IsSerializable(field.FieldType))
+                        && !field.IsDefined(typeof(NonSerializedAttribute)) && IsSerializable(field.FieldType))
                         yield return field;
         }
 
