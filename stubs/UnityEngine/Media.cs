@@ -59,7 +59,11 @@ namespace UnityEngine
         bool paused;
         float delay;
 
-        static AudioSource() => Engine.FrameStarted += () => playing.ToList().ForEach(source => source.Advance(Time.deltaTime));
+        static AudioSource() => Engine.FrameStarted += () =>
+        {
+            playing.RemoveAll(source => !source);
+            playing.ToList().ForEach(source => source.Advance(Time.deltaTime));
+        };
 
         public void Play() => PlayDelayed(0);
 

@@ -69,8 +69,8 @@ namespace Game.Itemization
 
         void WeaponLevelUp(int rngIndex) // nie wykminiłem co to do końca robi ale chyba dodaje broń do ekwipunku
         {
-            // The post-increment gives the old level; every pickup, the first (0 to 1) included,
-            // calls LevelUp, which makes the slot equippable.
+            // Every pickup raises the slot's level and calls LevelUp; the first pickup (0 to 1)
+            // makes the slot equippable.
             int resault = equippedWeapons[rngIndex]++; // ojj dodaje (++) do ekwipunku
             WeaponType weapon = weapons[(WeaponType.WeaponSlotType)rngIndex];
             
