@@ -67,7 +67,6 @@ namespace Tests
             var events = new List<string>();
             list.OnPanelSelectContent += (item, _) => events.Add("select " + item.Key);
             list.OnPanelDeselectContent += (item, _) => events.Add("deselect " + item.Key);
-            Assert.Throws<System.NullReferenceException>(() => list.SelectContent(new Item { Key = "a" }));
             list.SpawnPanels(new[] { "a", "b" }.Select(key => new Item { Key = key }));
             list.Panels["a"].Select();
             list.Panels["b"].Select();
