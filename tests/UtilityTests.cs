@@ -101,6 +101,14 @@ namespace Tests
             sound.Stop();
             Engine.Run(0.1f);
             Assert.Equal(new[] { "started", "finished", "paused", "loop", "resumed" }, events);
+            var silent = new GameObject("Silent").AddComponent<AudioSourceExtension>();
+            var log = Log(() =>
+            {
+                silent.Play();
+                Engine.Run(0.1f);
+            });
+            Assert.False(silent.Player.isPlaying);
+            Assert.DoesNotContain("Exception", log);
         }
 
         [Fact]

@@ -67,8 +67,10 @@ namespace UnityEngine
 
         public void Play() => PlayDelayed(0);
 
+        /// <summary>A source with no clip plays nothing.</summary>
         public void PlayDelayed(float delay)
         {
+            if (clip is null) return;
             this.delay = delay;
             time = 0;
             paused = false;
