@@ -11,10 +11,13 @@ namespace Host
     {
         public static void Main()
         {
+            // A fixed seed, so that the same typed session plays the same way on every run.
+            UnityEngine.Random.InitState(1);
             var scene = Scene.Build();
             Engine.RunFrame();
             Console.WriteLine("commands: nick TEXT, click createorjoin|respawn|return|exit|uninstall, press fire|reload|next|previous|jump,");
-            Console.WriteLine("          hold move|look X Y, release move|look, wait SECONDS, connect, disconnect ID, screen, quit");
+            Console.WriteLine("          hold move|look X Y, release move|look, wait SECONDS, connect [NICK], disconnect ID,");
+            Console.WriteLine("          remote ID fire|reload, screen, quit");
             string line;
             while ((line = Console.ReadLine()) != null && scene.Command(line))
             {

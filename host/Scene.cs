@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Game;
 using Game.Itemization;
@@ -10,6 +11,7 @@ using Game.Multiplayer;
 using Game.UI;
 using GameEngine.Utility;
 using IxvoRo.Networking.Components;
+using IxvoRo.UnityExtensions;
 using IxvoRo.UnityExtensions.Components;
 using TMPro;
 using Unity.Netcode;
@@ -33,6 +35,7 @@ namespace Host
         public readonly Dictionary<string, Button> Buttons = new Dictionary<string, Button>();
         public readonly Dictionary<string, InputAction> Actions = new Dictionary<string, InputAction>();
         readonly List<PanelBase> panels = new List<PanelBase>();
+        GameObject pickup;
 
         public static Scene Build()
         {
@@ -85,7 +88,7 @@ namespace Host
             trigger.isTrigger = true;
             trigger.center = Vector3.up;
             trigger.radius = 1f;
-            var pickup = new GameObject("Pickup");
+            var pickup = scene.pickup = new GameObject("Pickup");
             pickup.transform.SetParent(spawner.transform, false);
             pickup.SetActive(false);
             scene.Spawner = spawner.AddComponent<PickupSpawner>().Set("activePickupRepresentation", pickup);
@@ -143,16 +146,24 @@ namespace Host
                 return child;
             }
 
+            // The weapons are listed in slot order: a weapon pickup rolls an element index and uses it as the slot.
+            WeaponPistol Weapon(string name, WeaponType.WeaponSlotType slot, float damage, int clip, float fireRate, float reloadTime, string description)
+            {
+                var weapon = Child(name, prefab.transform, new Vector3(0.3f, 1.4f, 0.5f)).AddComponent<WeaponPistol>();
+                var firePoint = Child("FirePoint", weapon.transform, new Vector3(0, 0, 0.3f));
+                weapon.Set("firePoint", firePoint.transform).Set("weaponAudioSource", weapon.gameObject.AddComponent<AudioSource>())
+                    .Set("weaponAudioFireClip", AudioClip.Create("fire", 4410, 1, 44100, false))
+                    .Set("weaponAudioReloadClip", AudioClip.Create("reload", 44100, 1, 44100, false))
+                    .Set("weaponSlotType", slot).Set("weaponClipSize", clip).Set("weaponMaxClipSize", clip).Set("weaponAmmoInClip", clip)
+                    .Set("weaponDamage", damage).Set("weaponFireRate", fireRate).Set("weaponReloadTime", reloadTime).Set("maxDistanceRay", 100f)
+                    .Set("weaponName", name).Set("DisplayName", name).Set("DisplayDescription", description);
+                equipment.weapons.elements.Add(new UnityObjectEnumerableReference<WeaponType.WeaponSlotType, WeaponType> { type = slot, reference = weapon });
+                return weapon;
+            }
+
             var camera = Child("Camera", prefab.transform, new Vector3(0, 1.6f, 0));
-            var pistol = Child("Pistol", prefab.transform, new Vector3(0.3f, 1.4f, 0.5f)).AddComponent<WeaponPistol>();
-            var firePoint = Child("FirePoint", pistol.transform, new Vector3(0, 0, 0.3f));
-            pistol.Set("firePoint", firePoint.transform).Set("weaponAudioSource", pistol.gameObject.AddComponent<AudioSource>())
-                .Set("weaponAudioFireClip", AudioClip.Create("fire", 4410, 1, 44100, false))
-                .Set("weaponAudioReloadClip", AudioClip.Create("reload", 44100, 1, 44100, false))
-                .Set("weaponClipSize", 6).Set("weaponMaxClipSize", 6).Set("weaponAmmoInClip", 6).Set("weaponDamage", 10f)
-                .Set("weaponFireRate", 0.3f).Set("weaponReloadTime", 1.5f).Set("maxDistanceRay", 100f)
-                .Set("weaponName", "Pistol").Set("DisplayName", "Pistol").Set("DisplayDescription", "Six shots, then reload");
-            equipment.weapons.elements.Add(new UnityObjectEnumerableReference<WeaponType.WeaponSlotType, WeaponType> { type = WeaponType.WeaponSlotType.pistol, reference = pistol });
+            var pistol = Weapon("Pistol", WeaponType.WeaponSlotType.pistol, 10f, 6, 0.3f, 1.5f, "Six shots, then reload");
+            Weapon("Revolver", WeaponType.WeaponSlotType.weapon1, 25f, 4, 0.8f, 2f, "Four heavy shots, then reload");
 
             var crosshair = camera.AddComponent<RaycastCrosshair>();
             crosshair.playerCamera = camera.AddComponent<Camera>();
@@ -197,20 +208,26 @@ namespace Host
                 case "press" when Actions.ContainsKey(rest):
                     Actions[rest].Press();
                     break;
-                case "hold" when words.Length == 4 && Actions.ContainsKey(words[1]):
-                    Actions[words[1]].Hold(new Vector2(Number(words[2]), Number(words[3])));
+                case "hold" when words.Length == 4 && Actions.ContainsKey(words[1]) && Number(words[2], out var x) && Number(words[3], out var y):
+                    Actions[words[1]].Hold(new Vector2(x, y));
                     break;
                 case "release" when Actions.ContainsKey(rest):
                     Actions[rest].Release();
                     break;
-                case "wait" when words.Length == 2:
-                    Engine.Run(Number(words[1]));
+                case "wait" when words.Length == 2 && Number(words[1], out var seconds):
+                    Engine.Run(seconds);
                     break;
-                case "connect":
-                    Console.WriteLine($"client {Network.ConnectRemoteClient()} joined");
+                case "connect" when Network.IsServer:
+                    var joined = Network.ConnectRemoteClient();
+                    Console.WriteLine($"client {joined} joined");
+                    if (rest.Length > 0) AsRemote(Remote(joined), "SendPlayerNickServerRpc", rest);
                     break;
-                case "disconnect" when words.Length == 2:
-                    Network.DisconnectClient(ulong.Parse(words[1]));
+                case "disconnect" when words.Length == 2 && ulong.TryParse(words[1], out var leaving):
+                    Network.DisconnectClient(leaving);
+                    break;
+                case "remote" when words.Length == 3 && ulong.TryParse(words[1], out var client) && Remote(client) is Player remote
+                                   && (words[2] == "fire" || words[2] == "reload"):
+                    AsRemote(remote, words[2] == "fire" ? "FireWeapon" : "ReloadWeapon", default(InputAction.CallbackContext));
                     break;
                 case "screen":
                     Console.Write(Screen());
@@ -223,7 +240,27 @@ namespace Host
             return !Application.quitRequested;
         }
 
-        static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+        static bool Number(string text, out float value) => float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+
+        static Player Remote(ulong client) => GameManager.Singleton.currentLivePlayers.FirstOrDefault(p => p && !p.IsOwner && p.OwnerClientId == client);
+
+        /// <summary>
+        /// What a remote client's machine does with its own player: sends its RPC, or runs the handler its key would.
+        /// There the equipment that its weapons read as the local one is its own player's.
+        /// </summary>
+        static void AsRemote(Player remote, string method, object argument)
+        {
+            var local = GameManager.Singleton.CurrentEquipment;
+            GameManager.Singleton.CurrentEquipment = remote.equipment;
+            try
+            {
+                typeof(Player).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(remote, new[] { argument });
+            }
+            finally
+            {
+                GameManager.Singleton.CurrentEquipment = local;
+            }
+        }
 
         /// <summary>What a player would see.</summary>
         public string Screen()
@@ -246,7 +283,13 @@ namespace Host
             }
             screen.AppendLine($"cursor {Cursor.lockState}{(Cursor.visible ? "" : ", hidden")}");
             foreach (var player in GameManager.Singleton.currentLivePlayers.Where(p => p))
-                screen.AppendLine($"{player.name} owner {player.OwnerClientId} at {player.transform.position}: health {player.Health.Value:F0}, shield {player.Shield.Value:F0}, kills {player.kills.Value}");
+            {
+                var shown = new[] { "partyhat", "Shield", "Jetpack" }.Where(part => player.gameObject.FindChildByName(part, true).gameObject.activeSelf);
+                screen.AppendLine($"{player.name} owner {player.OwnerClientId} at {player.transform.position} facing {player.transform.eulerAngles.y:F0}: "
+                                  + $"health {player.Health.Value:F0}, shield {player.Shield.Value:F0}, kills {player.kills.Value}, "
+                                  + $"weapon {player.equipment.CurrentEquip}, shows [{string.Join(", ", shown)}]");
+            }
+            screen.AppendLine($"pickup {(pickup.activeSelf ? "out" : "not out")}");
             return screen.ToString();
         }
     }

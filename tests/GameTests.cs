@@ -20,13 +20,12 @@ namespace Tests
         static Player Me => GameManager.Singleton.CurrentPlayerInstance;
         static float DropAlpha => Field<CanvasGroup>(PanelGameplay.Singleton, "dropBoxGroup").alpha;
 
-        static Scene Host(string nick = "Ala", bool keepLeaderboards = false, Action<Scene> before = null)
+        static Scene Host(string nick = "Ala", bool keepLeaderboards = false)
         {
             if (!keepLeaderboards && File.Exists(LeaderboardFile)) File.Delete(LeaderboardFile);
-            UnityEngine.Random.InitState(7);
+            UnityEngine.Random.InitState(1);
             Application.quitRequested = false;
             var scene = Scene.Build();
-            before?.Invoke(scene);
             Engine.RunFrame();
             scene.Command("nick " + nick);
             scene.Command("click createorjoin");
@@ -34,10 +33,29 @@ namespace Tests
             return scene;
         }
 
-        static Player Remote(Scene scene)
+        static Player Remote(Scene scene, string nick = "Bob")
         {
-            var id = scene.Network.ConnectRemoteClient();
-            return GameManager.Singleton.currentLivePlayers.Single(p => p.OwnerClientId == id);
+            scene.Command("connect " + nick);
+            return GameManager.Singleton.currentLivePlayers.Single(p => p.Nick.Value == nick);
+        }
+
+        /// <summary>Walks forward from the spawn point, into the line of fire of a remote player who spawned there.</summary>
+        static void StepIntoLineOfFire(Scene scene)
+        {
+            scene.Command("hold move 0 1");
+            Engine.Run(0.3f);
+            scene.Command("release move");
+        }
+
+        /// <summary>Remote client 1 fires, and reloads once its clip is empty, as its keys would.</summary>
+        static void RemoteShoots(Scene scene, int times)
+        {
+            for (var i = 0; i < times; i++)
+            {
+                scene.Command("remote 1 fire");
+                scene.Command("remote 1 reload");
+                Engine.Run(0.3f);
+            }
         }
 
         /// <summary>Steps back from the spawn point and lets a remote player join in front of the gun.</summary>
@@ -100,6 +118,7 @@ namespace Tests
             scene.Command("hold look 10 0");
             scene.Command("release look");
             Assert.InRange(me.transform.eulerAngles.y, 29f, 31f);
+            Assert.Contains("facing 30", scene.Screen());
             scene.Command("press jump");
             Assert.Equal(0f, me.transform.position.y, 3);
             me.UpgradeJetpack();
@@ -116,12 +135,12 @@ namespace Tests
             var scene = Host();
             var bob = Target(scene);
             var log = Log(() => scene.Command("press fire"));
-            Assert.Contains("You got a Hit to Player(Clone)", log);
+            Assert.Contains("You got a Hit to Player-Bob", log);
             Assert.Equal(92f, bob.Health.Value);
             scene.Command("press fire");
             Assert.Equal(92f, bob.Health.Value);
             Engine.Run(0.3f);
-            Me.equipment.PickUpWeapon();
+            while (Me.equipment.equippedWeapons[0] < 2) Me.equipment.PickUpWeapon();
             Shoot(scene, 5);
             Assert.Equal(92f - 5 * 16, bob.Health.Value, 3);
             Shoot(scene, 1);
@@ -156,23 +175,15 @@ namespace Tests
             scene.Command("press next");
             scene.Command("press previous");
             Assert.Equal(WeaponType.WeaponSlotType.pistol, Me.equipment.CurrentEquip);
-            scene = Host(before: s =>
-            {
-                var rifle = GameObject.CreateAsset("Rifle", s.PlayerPrefab.transform).AddComponent<WeaponPistol>().Set("weaponSlotType", WeaponType.WeaponSlotType.weapon1);
-                s.PlayerPrefab.GetComponent<PlayerEquipment>().weapons.elements
-                    .Add(new UnityObjectEnumerableReference<WeaponType.WeaponSlotType, WeaponType> { type = WeaponType.WeaponSlotType.weapon1, reference = rifle });
-            });
             var equipment = Me.equipment;
-            while (equipment.equippedWeapons.Take(2).Any(level => level == 0)) equipment.PickUpWeapon();
+            while (equipment.equippedWeapons[1] == 0) equipment.PickUpWeapon();
             var events = new List<string>();
             equipment.onEquip += weapon => events.Add("equip " + weapon.name);
             equipment.onUnequip += weapon => events.Add("unequip " + weapon.name);
-            var first = equipment.weapons[equipment.CurrentEquip].name;
             scene.Command("press next");
-            var second = equipment.weapons[equipment.CurrentEquip].name;
+            Assert.Contains("weapon weapon1", scene.Screen());
             scene.Command("press previous");
-            Assert.Equal(new[] { "Pistol", "Rifle" }, new[] { first, second }.OrderBy(name => name));
-            Assert.Equal(new[] { "unequip " + first, "equip " + second, "unequip " + second, "equip " + first }, events);
+            Assert.Equal(new[] { "unequip Pistol", "equip Revolver", "unequip Revolver", "equip Pistol" }, events);
         }
 
         [Fact]
@@ -183,7 +194,7 @@ namespace Tests
             Engine.Run(14.8f);
             Assert.False(pickup.activeSelf);
             Engine.Run(20.2f);
-            Assert.True(pickup.activeSelf);
+            Assert.Contains("pickup out", scene.Screen());
             Engine.Run(3.1f);
             scene.Command("hold move 0 1");
             Engine.Run(0.6f);
@@ -191,13 +202,13 @@ namespace Tests
             Assert.False(pickup.activeSelf);
             Assert.True(DropAlpha > 0.5f);
             var me = Me;
-            Assert.True(me.equipment.equippedWeapons[0] == 2 || me.Health.Value > 100 || me.Shield.Value > 0 || me.JetpackLevel > 0 || me.equipment.activePowers.Count > 0);
+            Assert.True(me.equipment.equippedWeapons.Sum() == 2 || me.Health.Value > 100 || me.Shield.Value > 0 || me.JetpackLevel > 0 || me.equipment.activePowers.Count > 0);
         }
 
         [Fact]
         public void PowerUpsComeFromTheirReferencesWithTheirEffects()
         {
-            Host();
+            var scene = Host();
             var me = Me;
             foreach (PowerType type in Enum.GetValues(typeof(PowerType)))
                 Assert.Equal(type, GameManager.Singleton.CreatePowerUp(type, me).GetPowerType);
@@ -205,28 +216,28 @@ namespace Tests
             Assert.True(me.Health.Value > 100);
             Assert.True(me.Shield.Value >= 50);
             Assert.True(me.JetpackLevel > 0 && Field<GameObject>(me, "jetpackVisualRepresentation").activeSelf);
-            Assert.True(Field<GameObject>(me, "partyHat").activeSelf);
+            Assert.Contains("shows [partyhat, Shield, Jetpack]", scene.Screen());
             Assert.True(me.equipment.CountPower(PowerType.DeadManSwitch) > 0);
             Assert.All(me.equipment.activePowers, power => Assert.Contains(power.GetPowerType, new[] { PowerType.GetHat, PowerType.DeadManSwitch }));
             Assert.Contains(Field<TMPro.TextMeshProUGUI>(PanelGameplay.Singleton, "textDropName").text, new[] { "Heal", "Shield", "Jetpack", "Party hat", "Dead man's switch" });
         }
 
         [Fact]
-        public void DamageGoesThroughTheShieldAndDeathCreditsTheShooter()
+        public void RemoteShotsGoThroughTheShieldAndDeathCreditsTheShooter()
         {
             var scene = Host();
             var me = Me;
             var bob = Remote(scene);
-            Rpc(bob, "SendPlayerNickServerRpc", "Bob");
-            var gun = bob.equipment.weapons[WeaponType.WeaponSlotType.pistol];
-            me.IncreaseShield(50);
-            me.DealDamage(new DamageAction { Source = gun, Damage = 30 });
-            Assert.Equal((20f, 100f), (me.Shield.Value, me.Health.Value));
-            me.DealDamage(new DamageAction { Source = gun, Damage = 50 });
-            Assert.Equal((0f, 76f), (me.Shield.Value, me.Health.Value));
+            StepIntoLineOfFire(scene);
+            while (me.equipment.equippedWeapons[0] < 2) me.equipment.PickUpWeapon();
+            me.IncreaseShield(45);
             var detonator = GameManager.Singleton.CreatePowerUp(PowerType.DeadManSwitch, me);
             Rpc(me.equipment, "PowerUpCommandClientRpc", detonator.NetworkObjectId);
-            me.DealDamage(new DamageAction { Source = gun, Damage = 200 });
+            RemoteShoots(scene, 4);
+            Assert.Equal((5f, 100f), (me.Shield.Value, me.Health.Value));
+            RemoteShoots(scene, 1);
+            Assert.Equal((0f, 96f), (me.Shield.Value, me.Health.Value));
+            RemoteShoots(scene, 40);
             Assert.Equal(1, bob.kills.Value);
             Assert.Equal(30f, bob.Health.Value);
             Assert.Null(Field<GameObject>(me, "detonateOnDeathVisualRepresentation").transform.parent);
@@ -258,17 +269,23 @@ namespace Tests
         public void GameOverPanelRespawnsReturnsAndQuits()
         {
             var scene = Host();
-            Me.InstantKill(Me);
+            Remote(scene);
+            StepIntoLineOfFire(scene);
+            RemoteShoots(scene, 40);
             scene.Command("click respawn");
             Assert.True(Me.IsSpawned);
             Assert.Contains("[PanelGameplay]", scene.Screen());
-            Me.InstantKill(Me);
+            StepIntoLineOfFire(scene);
+            RemoteShoots(scene, 40);
             Assert.False(scene.Command("click exit"));
             Application.quitRequested = false;
             Assert.False(scene.Command("click uninstall"));
             scene.Command("click return");
             Assert.False(scene.Network.IsListening);
             Assert.Equal("[PanelNetwork]", scene.Screen().Split('\n')[0]);
+            scene.Command("click createorjoin");
+            Engine.Run(0.1f);
+            Assert.True(Me.IsSpawned);
         }
 
         [Fact]
@@ -297,6 +314,7 @@ namespace Tests
         {
             var scene = Host();
             var bob = Remote(scene);
+            Assert.Equal("Player-Bob", bob.name);
             Assert.Equal(2, GameManager.Singleton.currentLivePlayers.Count);
             Assert.Equal(1, bob.equipment.equippedWeapons[0]);
             Engine.RunFrame();
@@ -305,7 +323,9 @@ namespace Tests
             scene.Command("disconnect 1");
             Assert.True(bob == null);
             Assert.Single(GameManager.Singleton.currentLivePlayers);
-            Assert.Single(SavedRecords(1));
+            Assert.Contains("\"nick\":\"Bob\"", Assert.Single(SavedRecords(1)));
+            foreach (var line in new[] { "remote 1 fire", "disconnect abc", "wait x", "hold move a b" })
+                Assert.Contains("cannot do now", Log(() => scene.Command(line)));
         }
     }
 }
