@@ -17,7 +17,7 @@ namespace Host
             Engine.RunFrame();
             Console.WriteLine("commands: nick TEXT, click createorjoin|respawn|return|exit|uninstall, press fire|reload|next|previous|jump,");
             Console.WriteLine("          hold move|look X Y, release move|look, wait SECONDS, connect [NICK], disconnect ID,");
-            Console.WriteLine("          remote ID fire|reload, screen, quit");
+            Console.WriteLine("          remote ID fire|reload, remote ID at X Y Z, screen, quit");
             string line;
             while ((line = Console.ReadLine()) != null && scene.Command(line))
             {

@@ -229,6 +229,10 @@ namespace Host
                                    && (words[2] == "fire" || words[2] == "reload"):
                     AsRemote(remote, words[2] == "fire" ? "FireWeapon" : "ReloadWeapon", default(InputAction.CallbackContext));
                     break;
+                case "remote" when words.Length == 6 && words[2] == "at" && ulong.TryParse(words[1], out var mover) && Remote(mover) is Player moved
+                                   && Number(words[3], out var px) && Number(words[4], out var py) && Number(words[5], out var pz):
+                    moved.transform.position = new Vector3(px, py, pz);
+                    break;
                 case "screen":
                     Console.Write(Screen());
                     break;

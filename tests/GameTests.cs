@@ -203,6 +203,19 @@ namespace Tests
             Assert.True(DropAlpha > 0.5f);
             var me = Me;
             Assert.True(me.equipment.equippedWeapons.Sum() == 2 || me.Health.Value > 100 || me.Shield.Value > 0 || me.JetpackLevel > 0 || me.equipment.activePowers.Count > 0);
+
+            // A remote player's pickups, power-ups among them, reach its copy here, and the pickup comes back each time.
+            var bob = Remote(scene);
+            for (var round = 0; round < 4; round++)
+            {
+                Engine.Run(35.1f);
+                Assert.True(pickup.activeSelf);
+                scene.Command("remote 1 at 0 0 4.2");
+                Engine.Run(0.2f);
+                Assert.False(pickup.activeSelf);
+                scene.Command("remote 1 at 0 0 0");
+            }
+            Assert.True(bob.Health.Value > 100 || bob.Shield.Value > 0 || bob.JetpackLevel > 0 || bob.equipment.activePowers.Count > 0);
         }
 
         [Fact]
@@ -320,11 +333,19 @@ namespace Tests
             Engine.RunFrame();
             Assert.Null(bob.GetComponentInChildren<Camera>());
             Assert.Same(Me, GameManager.Singleton.CurrentPlayerInstance);
-            scene.Command("disconnect 1");
+
+            // While the local player is dead, a joining player still gets its weapon and loses its camera; leavers go quietly.
+            StepIntoLineOfFire(scene);
+            RemoteShoots(scene, 40);
+            var carl = Remote(scene, "Carl");
+            Engine.RunFrame();
+            Assert.Equal(1, carl.equipment.equippedWeapons.Sum());
+            Assert.Null(carl.GetComponentInChildren<Camera>());
+            Assert.DoesNotContain("Exception", Log(() => scene.Command("disconnect 1")));
             Assert.True(bob == null);
             Assert.Single(GameManager.Singleton.currentLivePlayers);
-            Assert.Contains("\"nick\":\"Bob\"", Assert.Single(SavedRecords(1)));
-            foreach (var line in new[] { "remote 1 fire", "disconnect abc", "wait x", "hold move a b" })
+            Assert.Contains(SavedRecords(2), record => record.Contains("\"nick\":\"Bob\""));
+            foreach (var line in new[] { "remote 1 fire", "disconnect abc", "wait x", "hold move a b", "remote 2 at 0 x 0" })
                 Assert.Contains("cannot do now", Log(() => scene.Command(line)));
         }
     }

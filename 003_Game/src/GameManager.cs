@@ -53,8 +53,7 @@ namespace Game
                 .Select(group => group.OrderByDescending(record => record.kills).First()).ToList();
 
             List<LiveRecordLeaderboard> topList = orgTopN.OrderByDescending(record => record.kills).Take(count).ToList();
-            // Needs CurrentPlayerInstance set; it is null until an owned player registers and
-            // again after the owned player is removed.
+            // Needs CurrentPlayerInstance set, so callers rank only while there is a local player.
             LiveRecordLeaderboard myPersonalData = orgTopN.Find(x => x.nick == CurrentPlayerInstance.Nick);
 
             // Rank is zero-based and is -1 when the local nick has no record; the replace step
@@ -132,7 +131,7 @@ namespace Game
 
             currentLivePlayers.Remove(player);
 
-            if (this.IsSparta())
+            if (this.IsSparta() && CurrentPlayerInstance)
             {
                 var randomValue = GenerateLeaderboard(5);
                 PanelSingleton<PanelGameplay>.Singleton.SendLeaderBoards(randomValue);
@@ -165,7 +164,7 @@ namespace Game
             // nick.
             if (player.IsOwner) CurrentPlayerInstance = player;
 
-            if (this.IsSparta())
+            if (this.IsSparta() && CurrentPlayerInstance)
             {
                 var randomValue = GenerateLeaderboard(5);
                 PanelSingleton<PanelGameplay>.Singleton.SendLeaderBoards(randomValue);

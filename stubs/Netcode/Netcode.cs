@@ -118,14 +118,10 @@ namespace Unity.Netcode
         public GameObject PlayerPrefab;
     }
 
-    public class NetworkClient
-    {
-        public List<NetworkObject> OwnedObjects { get; internal set; }
-    }
-
     public class NetworkSpawnManager
     {
         internal readonly List<NetworkObject> spawned = new List<NetworkObject>();
+        public Dictionary<ulong, NetworkObject> SpawnedObjects => spawned.ToDictionary(o => o.NetworkObjectId);
         internal readonly Dictionary<ulong, NetworkObject> players = new Dictionary<ulong, NetworkObject>();
         public NetworkObject GetPlayerNetworkObject(ulong clientId) => players.TryGetValue(clientId, out var player) ? player : null;
     }
@@ -149,11 +145,6 @@ namespace Unity.Netcode
         public event Action<ulong> OnClientDisconnectCallback;
         ulong lastClientId;
         bool connecting;
-
-        public NetworkClient LocalClient => new NetworkClient
-        {
-            OwnedObjects = SpawnManager.spawned.Where(o => o.OwnerClientId == LocalClientId).ToList(),
-        };
 
         void Awake() => Singleton = this;
 

@@ -172,8 +172,7 @@ namespace Game.Itemization
         void PowerUpCommandClientRpc(ulong randomPowerNetworkObjectId)
         {
             var Player =  GetComponent<Player>();
-            // First throws if the object is not in the local client's owned objects.
-            var power = NetworkManager.Singleton.LocalClient.OwnedObjects.First(x => x.NetworkObjectId == randomPowerNetworkObjectId)
+            var power = NetworkManager.Singleton.SpawnManager.SpawnedObjects[randomPowerNetworkObjectId]
                 .GetComponent<BasePower>();
             ActivatePower(power, Player);
         }
