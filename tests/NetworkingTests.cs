@@ -107,6 +107,20 @@ namespace Tests
             var log = Log(() => CustomObjectPacketHandler.RequestSynchronizeObjects(1));
             Assert.Contains($"{door.NetworkIdentity} -> client 1", log);
             Assert.Contains("wysłano 1 pakietów", log);
+
+            // A state only its owner may read goes to the owner, not to the player who asks for a sync.
+            var secret = new GameObject("Secret").AddComponent<SecretDoor>();
+            Engine.RunFrame();
+            new ObjectCallbackContainer(secret).SendToServer(new PacketChangeOwner { SetOwner = 1 });
+            network.ConnectRemoteClient();
+            log = Log(() => CustomObjectPacketHandler.RequestSynchronizeObjects(2));
+            Assert.Contains($"{secret.NetworkIdentity} -> client 1", log);
+            Assert.DoesNotContain($"{secret.NetworkIdentity} -> client 2", log);
+        }
+
+        class SecretDoor : Door
+        {
+            SecretDoor() => onlineState = new NetworkListenable<bool>(false, ReadAccess.Owner, WriteAccess.Owner);
         }
 
         [Fact]
@@ -147,6 +161,7 @@ namespace Tests
             Engine.Reset();
             var door = new GameObject("Door", typeof(NetworkObject)).AddComponent<Door>();
             Assert.Matches("^Door:[0-9a-f]{8}$", door.NetworkIdentity);
+            Engine.RunFrame();
             Assert.Null(door.GetComponent<NetworkObject>());
         }
 

@@ -51,6 +51,8 @@ namespace UnityEngine
         static readonly List<Routine> routines = new List<Routine>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static readonly FrameContext context = new FrameContext();
+        /// <summary>Above zero while an OnValidate runs, where Unity refuses DestroyImmediate.</summary>
+        internal static int validating;
 
         /// <summary>Raised at the start of each frame, before scripts run (input, audio, transport).</summary>
         internal static event Action FrameStarted;
@@ -79,6 +81,7 @@ namespace UnityEngine
             pendingDestroys.Clear();
             routines.Clear();
             lock (context) context.queue.Clear();
+            UnityEditor.EditorApplication.delayCall = null;
             Time.time = Time.deltaTime = 0;
             Time.frameCount = Time.renderedFrameCount = 0;
             SynchronizationContext.SetSynchronizationContext(context);
@@ -96,6 +99,7 @@ namespace UnityEngine
             Time.time += FrameStep;
             Time.frameCount++;
             FrameStarted?.Invoke();
+            UnityEditor.EditorApplication.RunDelayCalls();
 
             List<(SendOrPostCallback callback, object state)> posted;
             lock (context)
@@ -136,6 +140,7 @@ namespace UnityEngine
         /// <summary>Calls a script message by name, whatever its access, as Unity does.</summary>
         internal static void Send(Component target, string message, params object[] args)
         {
+            var validate = message == "OnValidate";
             var key = (target.GetType(), message);
             if (!messages.TryGetValue(key, out var method))
             {
@@ -144,6 +149,7 @@ namespace UnityEngine
                         .FirstOrDefault(m => m.Name == message && m.GetParameters().Length == args.Length);
                 messages[key] = method;
             }
+            if (validate) validating++;
             try
             {
                 method?.Invoke(target, args);
@@ -151,6 +157,10 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException);
+            }
+            finally
+            {
+                if (validate) validating--;
             }
         }
 

@@ -32,7 +32,11 @@ namespace UnityEngine
             => (T)Serializer.Instantiate(original, null, position, rotation);
 
         public static void Destroy(Object obj, float t = 0f) => Engine.DestroyLater(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
+        public static void DestroyImmediate(Object obj)
+        {
+            if (Engine.validating > 0) Debug.LogError($"DestroyImmediate of {obj} refused during OnValidate; it stays");
+            else Engine.DestroyNow(obj);
+        }
         // The stand-in has one scene that is never unloaded.
         public static void DontDestroyOnLoad(Object target) { }
 

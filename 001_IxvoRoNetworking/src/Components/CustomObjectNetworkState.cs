@@ -62,7 +62,7 @@ namespace IxvoRo.Networking.Components
 
         protected virtual void OnDestroy()
         {
-            handler.UnRegistry();
+            handler?.UnRegistry();
         }
 
 
@@ -149,9 +149,10 @@ namespace IxvoRo.Networking.Components
             };
 
             /* nikt go nie widzi serwer więc tylko jeden ktoś widzi*/
-            if (onlineState.AccessRead == ReadAccess.Owner && Unity.Netcode.NetworkManager.Singleton.LocalClientId != transportId)
+            // Only the owner may read it, so it goes to the owner, whoever asked for the sync.
+            if (onlineState.AccessRead == ReadAccess.Owner && Unity.Netcode.NetworkManager.Singleton.LocalClientId != Owner)
             {
-                SendSyncState(transportId, packet);
+                SendSyncState(Owner, packet);
             }
 
             /* większość przypadków serwer oszukuje wszystkich że to on sam jest obiektem */

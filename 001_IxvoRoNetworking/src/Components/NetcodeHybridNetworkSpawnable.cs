@@ -28,7 +28,7 @@ namespace IxvoRo.Networking.Components
 
         public override void OnDestroy()
         {
-            handler.UnRegistry();
+            handler?.UnRegistry();
             base.OnDestroy();
         }
     }

@@ -25,7 +25,13 @@ namespace IxvoRo.Networking.Components
             
             if (TryGetComponent(out Unity.Netcode.NetworkObject netObj))
             {
-                DestroyImmediate(netObj);
+#if UNITY_EDITOR
+                // DestroyImmediate is refused inside OnValidate, so the editor removes it right after.
+                UnityEditor.EditorApplication.delayCall += () =>
+                {
+                    if (netObj) DestroyImmediate(netObj);
+                };
+#endif
                 Debug.Log("[CustomNet] remove netcode from " + name);
             }
         }
