@@ -54,6 +54,8 @@ namespace Tests
             Assert.True(panel.IsClose);
             panel.gameObject.SetActive(false);
             Assert.Contains("jest nieaktywny", Log(() => panel.Open()));
+            panel.Close();
+            Assert.False(content.activeSelf);
             panel.SetNavigation(content);
             Assert.Same(content, events.currentSelectedGameObject);
         }
@@ -74,6 +76,8 @@ namespace Tests
             Assert.Same(list.Panels["b"], list.Selected);
             var old = list.Panels["a"];
             list.SpawnPanels(new[] { new Item { Key = "c" } });
+            list.Panels["c"].Select();
+            Assert.Same(list.Panels["c"], list.Selected);
             Engine.RunFrame();
             Assert.True(old == null);
             Assert.Throws<KeyNotFoundException>(() => list.SelectContent(new Item { Key = "a" }));
@@ -100,7 +104,13 @@ namespace Tests
             Engine.Run(0.5f);
             sound.Stop();
             Engine.Run(0.1f);
-            Assert.Equal(new[] { "started", "finished", "paused", "loop", "resumed" }, events);
+            sound.Player.loop = false;
+            sound.Play();
+            sound.Pause();
+            Engine.Run(0.2f);
+            sound.UnPause();
+            Engine.Run(0.2f);
+            Assert.Equal(new[] { "started", "finished", "paused", "loop", "resumed", "started", "paused", "resumed", "finished" }, events);
             var silent = new GameObject("Silent").AddComponent<AudioSourceExtension>();
             var log = Log(() =>
             {

@@ -28,10 +28,10 @@ namespace GameEngine.Components
         private void Update()
         {
             // Finish fires either when a non-looping clip's time reaches its length while still
-            // playing, or when playback stopped since the last frame. It resets isPlaying so it
-            // fires once per stop. The loop check uses isLooping, which is set only by PlayDelayed
-            // and PlayScheduled.
-            if (Player.isPlaying && !isLooping && Player.time >= Player.clip.length || !Player.isPlaying && isPlaying)
+            // playing, or when playback stopped since the last frame; a pause is not a stop. It
+            // resets isPlaying so it fires once per stop. The loop check uses isLooping, which is
+            // set only by PlayDelayed and PlayScheduled.
+            if (Player.isPlaying && !isLooping && Player.time >= Player.clip.length || !Player.isPlaying && isPlaying && !isPaused)
             {
                 isPlaying = false;
                 OnPlaybackFinished?.Invoke();

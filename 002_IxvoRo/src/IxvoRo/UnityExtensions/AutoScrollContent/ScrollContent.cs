@@ -26,8 +26,8 @@ namespace IxvoRo.UnityExtensions.AutoScrollContent
 
         public void SpawnPanels(IEnumerable<TContent> scrollContent)
         {
-            // Replaces all previous panels. Destroy is deferred, so old panels stay until the end
-            // of the frame.
+            // Replaces all previous panels and drops the selection. Destroy is deferred, so old
+            // panels stay until the end of the frame.
             if (Panels != null)
             {
                 foreach (var (key, panel) in Panels)
@@ -36,6 +36,7 @@ namespace IxvoRo.UnityExtensions.AutoScrollContent
                 }
 
                 Panels.Clear();
+                Selected = null;
             }
             else
             {
@@ -67,8 +68,8 @@ namespace IxvoRo.UnityExtensions.AutoScrollContent
 
         public void SelectContent(IKey content)
         {
-            // Deselect raises its events but leaves Selected set. ChangeSelectedContent then
-            // replaces it.
+            // Deselect raises its events and clears Selected. ChangeSelectedContent then sets the
+            // new one.
             if (Selected)
             {
                 DeselectContent(Selected.Content);
@@ -90,8 +91,9 @@ namespace IxvoRo.UnityExtensions.AutoScrollContent
 
         public void DeselectContent(IKey key)
         {
-            // Selected is not cleared here, so a standalone deselect leaves Selected unchanged.
             var panel = Panels[key.Key];
+            if (Selected == panel)
+                Selected = null;
             OnPanelDeselectContent?.Invoke(panel.Content, panel);
             OnPanelSelectedChange?.Invoke(panel, null);
         }

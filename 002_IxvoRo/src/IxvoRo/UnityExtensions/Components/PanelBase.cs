@@ -8,10 +8,10 @@ namespace IxvoRo.UnityExtensions.Components
     {
         [SerializeField] protected GameObject content;
         /// <summary>
-        /// Open state is the content's state. An unassigned content throws here, before the null
-        /// checks in Open and Close run.
+        /// Open state is the content's own state, also while the panel's object is inactive. An
+        /// unassigned content throws here, before the null checks in Open and Close run.
         /// </summary>
-        public bool IsOpen => content.activeInHierarchy;
+        public bool IsOpen => content.activeSelf;
         public bool IsClose => !IsOpen;
 
         public event Action OnPanelOpen;
