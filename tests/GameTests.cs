@@ -145,6 +145,13 @@ namespace Tests
             Assert.Equal(92f - 5 * 16, bob.Health.Value, 3);
             Shoot(scene, 1);
             Assert.Equal(12f, bob.Health.Value, 3);
+
+            // Bob dies with a dead man's switch: his own machine deals the blast, not this copy of him.
+            Rpc(bob.equipment, "PowerUpCommandClientRpc", GameManager.Singleton.CreatePowerUp(PowerType.DeadManSwitch, bob).NetworkObjectId);
+            scene.Command("press reload");
+            Engine.Run(1.6f);
+            Assert.Contains("Śmierć od Pistol", Log(() => Shoot(scene, 1)));
+            Assert.Equal(100f, Me.Health.Value);
         }
 
         [Fact]
@@ -166,12 +173,23 @@ namespace Tests
             var health = bob.Health.Value;
             Shoot(scene, 1);
             Assert.Equal(health - 8, bob.Health.Value, 3);
+            scene.Command("hold look 60 0");
+            scene.Command("release look");
+            Shoot(scene, 5);
+            scene.Command("press reload");
+            Assert.True(pistol.weaponReloading);
         }
 
         [Fact]
         public void SwitchingWeaponsReturnsAndMovesBetweenPickedUpWeapons()
         {
             var scene = Host();
+            var unarmed = UnityEngine.Object.Instantiate(scene.PlayerPrefab).GetComponent<PlayerEquipment>();
+            Assert.True(System.Threading.Tasks.Task.Run(() =>
+            {
+                unarmed.SwitchToNextWeapon();
+                unarmed.SwitchToPreviousWeapon();
+            }).Wait(5000));
             scene.Command("press next");
             scene.Command("press previous");
             Assert.Equal(WeaponType.WeaponSlotType.pistol, Me.equipment.CurrentEquip);

@@ -141,9 +141,11 @@ namespace Game
             if (player.IsOwner) CurrentPlayerInstance = null;
         }
 
+        private static readonly System.Threading.SemaphoreSlim saving = new(1, 1);
+
         /// <summary>
         /// async void: the append runs after the caller returns, and an exception here cannot be
-        /// caught by the caller.
+        /// caught by the caller. Appends run one at a time, so two leavers don't open the file at once.
         /// </summary>
         private async void SaveToFile(LiveRecordLeaderboard record)
         {
@@ -153,7 +155,15 @@ namespace Game
                 Directory.CreateDirectory(url);
             }
             var line = JsonConvert.SerializeObject(record, Formatting.None);
-            await File.AppendAllTextAsync(Path.Combine(url, "leaderboards.json"), line + Environment.NewLine);
+            await saving.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                await File.AppendAllTextAsync(Path.Combine(url, "leaderboards.json"), line + Environment.NewLine).ConfigureAwait(false);
+            }
+            finally
+            {
+                saving.Release();
+            }
         }
 
         public void RegistryPlayer(Player player)

@@ -442,8 +442,9 @@ namespace Game
                         Source = this
                     };
                     
-                    // The blast spares the player whose death set it off.
-                    if (cast.collider.TryGetComponent(out IDamageable damageable) && !ReferenceEquals(damageable, this))
+                    // The blast spares the player whose death set it off. Every peer shows it, and
+                    // only the owner's peer deals its damage, once.
+                    if (IsOwner && cast.collider.TryGetComponent(out IDamageable damageable) && !ReferenceEquals(damageable, this))
                     {
                         damageable.DealDamage(damage);
                     }

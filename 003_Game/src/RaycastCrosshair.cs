@@ -26,7 +26,7 @@ namespace Game {
         {
             Ray ray = new(gunObject.transform.position, gunObject.transform.forward * maxRaycastDistance);
 
-            if (Physics.Raycast(ray, out var hit)) {
+            if (Physics.Raycast(ray, out var hit, maxRaycastDistance)) {
                 UpdateCrosshairPosition(hit.point);
                 UpdateLineRenderer(ray.origin, hit.point);
             }

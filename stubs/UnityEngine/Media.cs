@@ -148,16 +148,35 @@ namespace UnityEngine
             => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
     }
 
-    /// <summary>Stands in for a camera device: Play gives one blank frame of a fixed size.</summary>
+    /// <summary>
+    /// Stands in for a camera device: after Play, one blank frame of a fixed size arrives at the start
+    /// of the next frame. Until then the size is 16 by 16, as in Unity.
+    /// </summary>
     public class WebCamTexture : Texture
     {
         public bool isPlaying { get; private set; }
+        public bool didUpdateThisFrame { get; private set; }
+        int framesSincePlay;
 
         public void Play()
         {
-            width = 320;
-            height = 240;
+            width = height = 16;
             isPlaying = true;
+            framesSincePlay = 0;
+            Engine.FrameStarted += Deliver;
+        }
+
+        public void Stop() => isPlaying = false;
+
+        void Deliver()
+        {
+            didUpdateThisFrame = isPlaying && framesSincePlay++ == 0;
+            if (didUpdateThisFrame)
+            {
+                width = 320;
+                height = 240;
+            }
+            else Engine.FrameStarted -= Deliver;
         }
 
         public Color[] GetPixels() => new Color[width * height];

@@ -94,8 +94,8 @@ namespace Game.Itemization
 
             int weaponIndex = (int)CurrentEquip - 1;
 
-            // The loop only ends on an equippable slot; if no slot is equippable it never ends.
-            while (weaponIndex < 0 || !CanEquipWeaponIndex(weaponIndex))
+            // The loop ends on an equippable slot, or back on the current one when none is.
+            while ((weaponIndex < 0 || !CanEquipWeaponIndex(weaponIndex)) && weaponIndex != (int)CurrentEquip)
             {
                 weaponIndex--;
                 if (weaponIndex < 0)
@@ -126,9 +126,9 @@ namespace Game.Itemization
 
             int weaponIndex = (int)CurrentEquip + 1;
 
-            // As in the previous-weapon loop, at least one equippable slot must exist or this
-            // never ends.
-            while (weaponIndex >= equippedWeapons.Length || !CanEquipWeaponIndex(weaponIndex))
+            // As in the previous-weapon loop, it ends back on the current slot when no other is
+            // equippable.
+            while ((weaponIndex >= equippedWeapons.Length || !CanEquipWeaponIndex(weaponIndex)) && weaponIndex != (int)CurrentEquip)
             {
                 weaponIndex++;
                 if (weaponIndex >= equippedWeapons.Length)
@@ -158,14 +158,15 @@ namespace Game.Itemization
         {
             BasePower power = GameManager.Singleton.RandomPowerUp(player);
             
+            // The clients are told first: a one-shot power despawns itself as it activates here.
+            PowerUpCommandClientRpc(power.NetworkObjectId);
+            
             // Same host guard as PickUpWeapon, so a host activates the power once through the
             // ClientRpc.
             if (!IsHost)
             {
                 ActivatePower(power, player);
             }
-            
-            PowerUpCommandClientRpc(power.NetworkObjectId);
         }
 
         [ClientRpc]

@@ -98,6 +98,10 @@ namespace Game.Itemization
                         damageable.DealDamage(damageAction);
                     }
                 }
+                else
+                {
+                    SendFireServerRpc(rayOrigin.origin, rayOrigin.origin + rayOrigin.direction * maxDistanceRay);
+                }
                 // Restarts the cooldown only after a shot, so weaponFireRate is the number of
                 // seconds between shots.
                 timer = weaponFireRate;
@@ -115,8 +119,7 @@ namespace Game.Itemization
         [ClientRpc]
         void SendFireClientRpc(Vector3 rayOrigin, Vector3 point)
         {
-            // Ammo is spent only here, when the server echoes a hit, so a raycast that hits
-            // nothing costs no ammo.
+            // Ammo is spent here, when the server echoes a shot, a hit or a miss.
             weaponAmmoInClip--;
 
             var direction = point - rayOrigin;

@@ -3,6 +3,7 @@ using Game.Itemization.Powers;
 using IxvoRo.Networking;
 using IxvoRo.Networking.Core;
 using IxvoRo.Networking.ObjectHandlers;
+using IxvoRo.UnityExtensions;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
@@ -121,13 +122,21 @@ namespace Game.UI {
         }
 
 
-        public override void Open(bool silently = false, bool force = false)
+        public override async void Open(bool silently = false, bool force = false)
         {
             base.Open(silently, force);
 
 
+            if (webcam) {
+                webcam.Stop();
+            }
             webcam = new();
             webcam.Play();
+
+            // Until the camera's first frame arrives, its size and pixels are placeholders.
+            while (webcam.isPlaying && !webcam.didUpdateThisFrame) {
+                await UnityExtension.WaitForNextFrameAsync();
+            }
 
             if (webcam.isPlaying == false) {
                 return;
