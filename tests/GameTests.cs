@@ -185,11 +185,12 @@ namespace Tests
         {
             var scene = Host();
             var unarmed = UnityEngine.Object.Instantiate(scene.PlayerPrefab).GetComponent<PlayerEquipment>();
-            Assert.True(System.Threading.Tasks.Task.Run(() =>
+            var switching = System.Threading.Tasks.Task.Run(() =>
             {
                 unarmed.SwitchToNextWeapon();
                 unarmed.SwitchToPreviousWeapon();
-            }).Wait(5000));
+            });
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => switching.IsCompletedSuccessfully, 5000));
             scene.Command("press next");
             scene.Command("press previous");
             Assert.Equal(WeaponType.WeaponSlotType.pistol, Me.equipment.CurrentEquip);
