@@ -76,7 +76,7 @@ namespace Game.UI {
 
         private void OnDestroy()
         {
-            handler.UnRegistry();
+            handler?.UnRegistry();
         }
 
 

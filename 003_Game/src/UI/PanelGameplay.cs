@@ -118,7 +118,7 @@ namespace Game.UI {
 
         private void OnDestroy()
         {
-            handler.UnRegistry();
+            handler?.UnRegistry();
         }
 
 
