@@ -48,28 +48,28 @@ namespace Game
 
             // Keeps one record per nick, the one with the most kills, so a player who left and
             // rejoined, or who is both saved and live, appears once.
-            var orgTopN = stats
+            var bestPerNick = stats
                 .GroupBy(record => record.nick)
                 .Select(group => group.OrderByDescending(record => record.kills).First()).ToList();
 
-            List<LiveRecordLeaderboard> topList = orgTopN.OrderByDescending(record => record.kills).Take(count).ToList();
+            List<LiveRecordLeaderboard> topList = bestPerNick.OrderByDescending(record => record.kills).Take(count).ToList();
             // Needs CurrentPlayerInstance set, so callers rank only while there is a local player.
-            LiveRecordLeaderboard myPersonalData = orgTopN.Find(x => x.nick == CurrentPlayerInstance.Nick);
+            LiveRecordLeaderboard myPersonalData = bestPerNick.Find(x => x.nick == CurrentPlayerInstance.Nick);
 
             // Rank is zero-based and is -1 when the local nick has no record; the replace step
             // below then writes a null record with rank -1.
-            int personalRank = orgTopN.OrderByDescending(record => record.kills).ToList().IndexOf(myPersonalData);
+            int personalRank = bestPerNick.OrderByDescending(record => record.kills).ToList().IndexOf(myPersonalData);
             List<(int, LiveRecordLeaderboard)> packetToServe = new List<(int, LiveRecordLeaderboard)>();
-            bool didUpdate = false;
-            foreach (var icelandicHorse in topList)
+            bool localIsListed = false;
+            foreach (var record in topList)
             {
                 // IndexOf compares references, and each record appears once after grouping, so
                 // this yields the zero-based position 0..count-1.
-                packetToServe.Add((topList.IndexOf(icelandicHorse), icelandicHorse));
-                if (icelandicHorse.nick == CurrentPlayerInstance.Nick) didUpdate = true;
+                packetToServe.Add((topList.IndexOf(record), record));
+                if (record.nick == CurrentPlayerInstance.Nick) localIsListed = true;
             }
 
-            if (!didUpdate)
+            if (!localIsListed)
             {
                 // When the local player is outside the top list, the last slot is replaced with
                 // the local player's own record and true zero-based rank, so a top-5 shows four
@@ -82,28 +82,28 @@ namespace Game
 
         private void LoadLeaderboards()
         {
-            var url = Path.Combine(Application.dataPath, "Leaderboards");
-            if (!Directory.Exists(url))
+            var directory = Path.Combine(Application.dataPath, "Leaderboards");
+            if (!Directory.Exists(directory))
             {
-                Directory.CreateDirectory(url);
+                Directory.CreateDirectory(directory);
             }
-            var fixedPath = Path.Combine(url, "leaderboards.json");
-            if (!File.Exists(fixedPath))
+            var filePath = Path.Combine(directory, "leaderboards.json");
+            if (!File.Exists(filePath))
             {
                 return;
             }
-            var wynik = File.ReadAllLines(fixedPath);
+            var lines = File.ReadAllLines(filePath);
             // Each non-blank line holds one JSON record; the log below counts all lines, blank
             // ones included.
-            foreach (var axolotl in wynik)
+            foreach (var line in lines)
             {
-                if (!string.IsNullOrWhiteSpace(axolotl))  // possible space characters
+                if (!string.IsNullOrWhiteSpace(line))  // possible space characters
                 {
-                    LiveRecordLeaderboard yeah = JsonConvert.DeserializeObject<LiveRecordLeaderboard>(axolotl);
-                    leaderboards.Add(yeah);
+                    LiveRecordLeaderboard record = JsonConvert.DeserializeObject<LiveRecordLeaderboard>(line);
+                    leaderboards.Add(record);
                 }
             }
-            UnityEngine.Debug.Log($"[{DateTime.UtcNow.ToLocalTime():u}] załadowano {wynik.Length} dedykacji z pliku");
+            UnityEngine.Debug.Log($"[{DateTime.UtcNow.ToLocalTime():u}] załadowano {lines.Length} dedykacji z pliku");
         }
 
         [ServerProcess]
@@ -115,10 +115,10 @@ namespace Game
         [ServerProcess]
         public BasePower CreatePowerUp(PowerType power, Player player)
         {
-            var t = Instantiate(powerReferences[power], player.transform);
-            t.transform.localPosition = Vector3.zero;
-            t.GetComponent<NetworkBehaviour>().NetworkObject.SpawnAsPlayerObject(player.OwnerClientId);
-            return t;
+            var powerUp = Instantiate(powerReferences[power], player.transform);
+            powerUp.transform.localPosition = Vector3.zero;
+            powerUp.GetComponent<NetworkBehaviour>().NetworkObject.SpawnAsPlayerObject(player.OwnerClientId);
+            return powerUp;
         }
 
         public void RemovePlayer(Player player)
@@ -133,8 +133,8 @@ namespace Game
 
             if (this.IsSparta() && CurrentPlayerInstance)
             {
-                var randomValue = GenerateLeaderboard(5);
-                PanelSingleton<PanelGameplay>.Singleton.SendLeaderBoards(randomValue);
+                var leaderboard = GenerateLeaderboard(5);
+                PanelSingleton<PanelGameplay>.Singleton.SendLeaderBoards(leaderboard);
             }
 
             // Cleared last, because the ranking above still reads CurrentPlayerInstance.Nick.
@@ -149,16 +149,16 @@ namespace Game
         /// </summary>
         private async void SaveToFile(LiveRecordLeaderboard record)
         {
-            var url = Path.Combine(Application.dataPath, "Leaderboards");
-            if (!Directory.Exists(url))
+            var directory = Path.Combine(Application.dataPath, "Leaderboards");
+            if (!Directory.Exists(directory))
             {
-                Directory.CreateDirectory(url);
+                Directory.CreateDirectory(directory);
             }
             var line = JsonConvert.SerializeObject(record, Formatting.None);
             await saving.WaitAsync().ConfigureAwait(false);
             try
             {
-                await File.AppendAllTextAsync(Path.Combine(url, "leaderboards.json"), line + Environment.NewLine).ConfigureAwait(false);
+                await File.AppendAllTextAsync(Path.Combine(directory, "leaderboards.json"), line + Environment.NewLine).ConfigureAwait(false);
             }
             finally
             {
@@ -176,8 +176,8 @@ namespace Game
 
             if (this.IsSparta() && CurrentPlayerInstance)
             {
-                var randomValue = GenerateLeaderboard(5);
-                PanelSingleton<PanelGameplay>.Singleton.SendLeaderBoards(randomValue);
+                var leaderboard = GenerateLeaderboard(5);
+                PanelSingleton<PanelGameplay>.Singleton.SendLeaderBoards(leaderboard);
             }
         }
 
