@@ -15,7 +15,6 @@ using System.IO;
 using System.Linq;
 using Unity.Netcode;
 using UnityEngine;
-using BasePower = Game.Itemization.Powers.BasePower;
 
 namespace Game
 {

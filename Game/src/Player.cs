@@ -215,9 +215,7 @@ namespace Game
 
             if (IsOwner)
             {
-                var moveValue = Physics.gravity;
-                
-                characterController.SimpleMove(moveValue);
+                characterController.SimpleMove(Physics.gravity);
             }
             
             lifeTime += Time.deltaTime;
@@ -406,9 +404,7 @@ namespace Game
         [ServerProcess]
         private void SendGetKillServerRpc(string playerNameSource)
         {
-            Player player;
-            
-            player = MonoSingleton<GameManager>.Singleton.currentLivePlayers.Find(x => x.Nick == playerNameSource);
+            Player player = MonoSingleton<GameManager>.Singleton.currentLivePlayers.Find(x => x.Nick == playerNameSource);
 
             if (player)
             {

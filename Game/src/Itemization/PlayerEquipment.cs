@@ -45,12 +45,9 @@ namespace Game.Itemization
         [ServerProcess]
         int RollWeapon()
         {
-            int length = weapons.elements.Count;
             // The int overload of Random.Range excludes the max, so the result is a valid index
             // from 0 to Count - 1.
-            var rng = Random.Range(0, length);
-            
-            return rng;
+            return Random.Range(0, weapons.elements.Count);
         }
         [ServerProcess]
         public void PickUpWeapon()
@@ -71,7 +68,7 @@ namespace Game.Itemization
         {
             // Every pickup raises the slot's level and calls LevelUp; the first pickup (0 to 1)
             // makes the slot equippable.
-            int resault = equippedWeapons[rngIndex]++; // ojj dodaje (++) do ekwipunku
+            equippedWeapons[rngIndex]++; // ojj dodaje (++) do ekwipunku
             WeaponType weapon = weapons[(WeaponType.WeaponSlotType)rngIndex];
             
             weapon.LevelUp();

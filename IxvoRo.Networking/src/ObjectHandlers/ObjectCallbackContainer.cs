@@ -57,7 +57,7 @@ namespace IxvoRo.Networking.ObjectHandlers
 		{
 			var netHeader = CreateHeader<T>();
 			// The lookup throws if the owner's hash is not registered, before anything is written.
-			var headerShot = CustomObjectPacketHandler.NetworkHashTranslation[netHeader.NetworkObjectHash];
+			_ = CustomObjectPacketHandler.NetworkHashTranslation[netHeader.NetworkObjectHash];
 			var header = SerializationTransport.Converter.Serialize(netHeader);
 			var bytes = SerializationTransport.Converter.Serialize(instance);
 			

@@ -1,4 +1,3 @@
-using Game.Itemization.Powers;
 using Unity.Netcode;
 using UnityEngine;
 

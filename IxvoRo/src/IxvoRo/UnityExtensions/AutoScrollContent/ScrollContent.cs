@@ -57,11 +57,10 @@ namespace IxvoRo.UnityExtensions.AutoScrollContent
         private TPanel CreatePanel(TContent content)
         {
             TPanel panel = UnityEngine.Object.Instantiate(scrollContentPrefab, scrollContent);
-            TPanel component = panel;
             // The panel receives this list before its content is set, so SetContent can already
             // call back.
-            component.ScrollContent = this;
-            component.SetContent(content);
+            panel.ScrollContent = this;
+            panel.SetContent(content);
             OnPanelCreated?.Invoke(content, panel);
             return panel;
         }

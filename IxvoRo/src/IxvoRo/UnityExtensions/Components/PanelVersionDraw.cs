@@ -14,8 +14,7 @@ namespace IxvoRo.UnityExtensions.Components
             {
                 // Every literal <VERSION> token is replaced with the player version. A null
                 // displayText throws.
-                var result = displayText.Replace("<VERSION>", Application.version);
-                textVersion.text = result;
+                textVersion.text = displayText.Replace("<VERSION>", Application.version);
             }
         }
     }
