@@ -244,7 +244,7 @@ namespace Tests
             var me = Me;
             foreach (PowerType type in Enum.GetValues(typeof(PowerType)))
                 Assert.Equal(type, GameManager.Singleton.CreatePowerUp(type, me).GetPowerType);
-            for (var i = 0; i < 40; i++) me.equipment.UpPickUpPowerUpForPowerOfGod(me);
+            for (var i = 0; i < 40; i++) me.equipment.PickUpPowerUp(me);
             Assert.True(me.Health.Value > 100);
             Assert.True(me.Shield.Value >= 50);
             Assert.True(me.JetpackLevel > 0 && Field<GameObject>(me, "jetpackVisualRepresentation").activeSelf);

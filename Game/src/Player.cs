@@ -303,7 +303,7 @@ namespace Game
         private void OnPickupPowerup()
         {
             OnLevelUp();
-            equipment.UpPickUpPowerUpForPowerOfGod(this);
+            equipment.PickUpPowerUp(this);
         }
         
         private void OnLevelUp()
@@ -336,7 +336,7 @@ namespace Game
             DealDamage(damage);
         }
 
-        #region IDemageable
+        #region IDamageable
 
             public void DealDamage(DamageAction damage)
             {

@@ -151,7 +151,7 @@ namespace Game.Itemization
         }
 
         [ServerProcess]
-        public void UpPickUpPowerUpForPowerOfGod(Player player)
+        public void PickUpPowerUp(Player player)
         {
             BasePower power = GameManager.Singleton.RandomPowerUp(player);
             
@@ -169,10 +169,10 @@ namespace Game.Itemization
         [ClientRpc]
         void PowerUpCommandClientRpc(ulong randomPowerNetworkObjectId)
         {
-            var Player =  GetComponent<Player>();
+            var player =  GetComponent<Player>();
             var power = NetworkManager.Singleton.SpawnManager.SpawnedObjects[randomPowerNetworkObjectId]
                 .GetComponent<BasePower>();
-            ActivatePower(power, Player);
+            ActivatePower(power, player);
         }
 
         void ActivatePower(BasePower power, Player player)

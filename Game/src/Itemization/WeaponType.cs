@@ -78,13 +78,13 @@ namespace Game.Itemization
                     Instantiate(muzzleFlash, firePoint.transform);
                 }
                 weaponIsFiring = true;
-                Ray rayOrigin = new Ray(firePoint.position, firePoint.forward * maxDistanceRay);
-                Debug.DrawRay(rayOrigin.origin, rayOrigin.direction * maxDistanceRay, Color.red, 5f);
+                Ray ray = new Ray(firePoint.position, firePoint.forward * maxDistanceRay);
+                Debug.DrawRay(ray.origin, ray.direction * maxDistanceRay, Color.red, 5f);
 
-                if (Physics.Raycast(rayOrigin, out RaycastHit hit, maxDistanceRay))
+                if (Physics.Raycast(ray, out RaycastHit hit, maxDistanceRay))
                 {
                     Debug.Log("You got a Hit to " + hit.collider.gameObject.name, hit.collider.gameObject);
-                    SendFireServerRpc(rayOrigin.origin, hit.point);
+                    SendFireServerRpc(ray.origin, hit.point);
 
                     if (hit.collider.TryGetComponent(out IDamageable damageable))
                     {
@@ -100,7 +100,7 @@ namespace Game.Itemization
                 }
                 else
                 {
-                    SendFireServerRpc(rayOrigin.origin, rayOrigin.origin + rayOrigin.direction * maxDistanceRay);
+                    SendFireServerRpc(ray.origin, ray.origin + ray.direction * maxDistanceRay);
                 }
                 // Restarts the cooldown only after a shot, so weaponFireRate is the number of
                 // seconds between shots.

@@ -69,8 +69,8 @@ namespace Game.UI {
             
             GameObject playerObject = Instantiate(manager.NetworkConfig.PlayerPrefab);
 
-            NetworkObject network = playerObject.GetComponent<NetworkObject>();
-            network.SpawnAsPlayerObject(player);
+            NetworkObject networkObject = playerObject.GetComponent<NetworkObject>();
+            networkObject.SpawnAsPlayerObject(player);
         }
 
 

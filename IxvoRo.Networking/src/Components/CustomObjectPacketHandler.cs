@@ -167,10 +167,10 @@ namespace IxvoRo.Networking.Components
             base.OnNetworkSpawn();
             IsActive = true;
 
-            var networkManager = NetworkManager.Singleton.CustomMessagingManager;
+            var messagingManager = NetworkManager.Singleton.CustomMessagingManager;
             foreach (var (obj, _) in actionObjects)
             {
-                networkManager.RegisterNamedMessageHandler(obj.NetworkIdentity, HandlePacket);
+                messagingManager.RegisterNamedMessageHandler(obj.NetworkIdentity, HandlePacket);
             }
         }
         
@@ -179,10 +179,10 @@ namespace IxvoRo.Networking.Components
             //dezaktywuj obsługę i wyrejestruj obsługe pakietów
             //zatem żaden obiekt nie będzie widział handlerów ale one są dalej tym samym możemy je przywrócić
 
-            var networkManager = NetworkManager.Singleton.CustomMessagingManager;
+            var messagingManager = NetworkManager.Singleton.CustomMessagingManager;
             foreach (var (obj, _) in actionObjects)
             {
-                networkManager?.UnregisterNamedMessageHandler(obj.NetworkIdentity);
+                messagingManager?.UnregisterNamedMessageHandler(obj.NetworkIdentity);
             }
 
             IsActive = false;

@@ -150,12 +150,12 @@ namespace IxvoRo.Networking.ObjectHandlers
 			}
 
 			// Builds the list of every connected client except the local one.
-			var netObjects = new List<ulong>(10);
-			netObjects.AddRange(NetworkManager.Singleton.ConnectedClientsIds
+			var clientIds = new List<ulong>(10);
+			clientIds.AddRange(NetworkManager.Singleton.ConnectedClientsIds
 											  .Where(it => it != NetworkManager.Singleton.LocalClientId));
 			
 			NetworkManager.Singleton.CustomMessagingManager.
-				SendNamedMessage(OwnerInstance.NetworkIdentity, netObjects,
+				SendNamedMessage(OwnerInstance.NetworkIdentity, clientIds,
 								 fastWriter, delivery);
 		}
 		
@@ -177,12 +177,12 @@ namespace IxvoRo.Networking.ObjectHandlers
 				delivery = NetworkDelivery.ReliableFragmentedSequenced;
 			}
 
-			var netObjects = new List<ulong>(10);
-			netObjects.AddRange(transportClients
+			var clientIds = new List<ulong>(10);
+			clientIds.AddRange(transportClients
 											  .Where(it => it != NetworkManager.Singleton.LocalClientId));
 			
 			NetworkManager.Singleton.CustomMessagingManager.
-				SendNamedMessage(OwnerInstance.NetworkIdentity, netObjects,
+				SendNamedMessage(OwnerInstance.NetworkIdentity, clientIds,
 								 fastWriter, delivery);
 		}
 
