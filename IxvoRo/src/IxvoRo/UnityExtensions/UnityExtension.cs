@@ -22,7 +22,7 @@ namespace IxvoRo.UnityExtensions
         {
             // Rounds to the nearest millisecond, for example 1.2345f gives 1234 or 1235. A
             // negative result other than -1 makes Task.Delay throw.
-            await WaitAsync(Convert.ToInt32(secondsToWait * 1000));
+            await WaitAsync(Convert.ToInt32(secondsToWait * MaxIteration));
         }
 
         public static async Task WaitAsync(int waitAsMS)
