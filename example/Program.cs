@@ -20,7 +20,7 @@ namespace Example
             var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
             new GameObject("CustomObjectPacketHandler", typeof(NetworkObject)).AddComponent<CustomObjectPacketHandler>();
 
-            Debug.Log("== L4: a door's state, decided by the server");
+            Debug.Log("== a door's state, decided by the server");
             var door = new GameObject("Door").AddComponent<Door>();
             door.Seen += open => Debug.Log($"[listener] sees the door {(open ? "open" : "closed")}");
             network.StartHost();
@@ -29,7 +29,7 @@ namespace Example
             door.TryChangeState(true);
             CustomObjectPacketHandler.RequestSynchronizeObjects(remote);
 
-            Debug.Log("== L5: a NetworkInstance spawned through NetworkInstanceManager");
+            Debug.Log("== a NetworkInstance spawned through NetworkInstanceManager");
             var crate = GameObject.CreateAsset("Crate").AddComponent<NetworkInstance>().Set("Identify", 7);
             new GameObject("NetworkInstanceManager").AddComponent<NetworkInstanceManager>()
                 .Set("networkPrefabs", new System.Collections.Generic.List<NetworkInstance> { crate });
@@ -37,7 +37,7 @@ namespace Example
             crate.Spawn();
             Debug.Log($"[instances] spawned: {string.Join(", ", NetworkInstanceManager.SpawnedInstances.Values.Select(i => i.name))}");
 
-            Debug.Log("== L6: HybridSpawn with a NetcodeHybridNetworkSpawnable");
+            Debug.Log("== HybridSpawn with a NetcodeHybridNetworkSpawnable");
             var turret = GameObject.CreateAsset("Turret");
             turret.AddComponent<NetworkObject>();
             turret.AddComponent<Turret>();
@@ -46,7 +46,7 @@ namespace Example
             Engine.RunFrame();
             Object.FindObjectsByType<Turret>(FindObjectsSortMode.None).Single().Ping("hello");
 
-            Debug.Log("== L8: LobbyManager over an in-memory lobby transport");
+            Debug.Log("== LobbyManager over an in-memory lobby transport");
             LobbyManager.OnLobbyCreateFinish += lobby => Debug.Log($"[lobby] created {lobby.Name} ({lobby.LobbyType})");
             LobbyManager.OnLobbyChangeName += name => Debug.Log($"[lobby] renamed to {name}");
             LobbyManager.OnLobbyDataChange += lobby => Debug.Log($"[lobby] data of {lobby.Name} changed");
@@ -57,7 +57,7 @@ namespace Example
             LobbyManager.SetLobbyMeta(LobbyInfo.LobbyDataHost, "localhost:7777");
             Debug.Log($"[lobby] {LobbyInfo.LobbyDataHost} = {LobbyManager.GetLobbyMeta(LobbyInfo.LobbyDataHost)}");
 
-            Debug.Log("== M3: ScrollContent");
+            Debug.Log("== ScrollContent");
             var list = new GameObject("List");
             var items = new ScrollContent<ItemPanel, Item>().Set("scrollContent", list.transform)
                 .Set("scrollContentPrefab", GameObject.CreateAsset("ItemPanel").AddComponent<ItemPanel>());
@@ -66,7 +66,7 @@ namespace Example
             items.SpawnPanels(new[] { "sword", "shield", "bow" }.Select(key => new Item { Key = key }));
             items.Panels["shield"].Select();
 
-            Debug.Log("== M4: AudioSourceExtension");
+            Debug.Log("== AudioSourceExtension");
             var sound = new GameObject("Sound").AddComponent<AudioSourceExtension>();
             sound.Player.clip = AudioClip.Create("beep", 22050, 1, 44100, false);
             sound.OnPlaybackStarted += () => Debug.Log($"[audio] started at {Time.time:F2}s");

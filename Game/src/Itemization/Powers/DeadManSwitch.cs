@@ -7,7 +7,7 @@ namespace Game.Itemization.Powers
     /// count.
     /// </summary>
     public class DeadManSwitch : BasePower
-    { // BSP - Dead Man Switch
+    {
         public override PowerType GetPowerType => PowerType.DeadManSwitch;
         
         public override void ActivatePower(Player playerOwner)

@@ -1,7 +1,7 @@
 namespace Game.Itemization.Powers
 {
     public class GetHat : BasePower
-    { //BSP - Get Hat
+    {
         /// <summary>
         /// Mirrors what was last passed to GiveHat, true while the power is active.
         /// </summary>

@@ -1,7 +1,7 @@
 namespace Game.Itemization.Powers
 {
     public class PowerJetpack : BasePower
-    { //BSP - Jetpack
+    {
         public override PowerType GetPowerType => PowerType.Jetpack;
         
         public override void ActivatePower(Player playerOwner)
