@@ -10,7 +10,7 @@ namespace Game.Itemization.Powers
         
         public override void ActivatePower(Player playerOwner)
         {
-            // Adds directly to the network variable with no upper limit applied here.
+            // Adds directly to the health value with no upper limit applied here.
             playerOwner.Health.Value += healLife;
             Debug.Log($"OwO heal player o id {playerOwner.OwnerClientId} o {healLife} HP");
             
