@@ -20,7 +20,7 @@ namespace Example
             var network = new GameObject("NetworkManager").AddComponent<NetworkManager>();
             new GameObject("CustomObjectPacketHandler", typeof(NetworkObject)).AddComponent<CustomObjectPacketHandler>();
 
-            Debug.Log("== a door's state, decided by the server");
+            Debug.Log("== A door's state, decided by the server");
             var door = new GameObject("Door").AddComponent<Door>();
             door.Seen += open => Debug.Log($"[listener] sees the door {(open ? "open" : "closed")}");
             network.StartHost();
@@ -29,7 +29,7 @@ namespace Example
             door.TryChangeState(true);
             CustomObjectPacketHandler.RequestSynchronizeObjects(remote);
 
-            Debug.Log("== a NetworkInstance spawned through NetworkInstanceManager");
+            Debug.Log("== A NetworkInstance spawned through NetworkInstanceManager");
             var crate = GameObject.CreateAsset("Crate").AddComponent<NetworkInstance>().Set("Identify", 7);
             new GameObject("NetworkInstanceManager").AddComponent<NetworkInstanceManager>()
                 .Set("networkPrefabs", new System.Collections.Generic.List<NetworkInstance> { crate });
