@@ -40,9 +40,9 @@ namespace IxvoRo.Networking.Components
             SynchronizePlayerStart?.Invoke(transportId);
 
             int counter = 0;
-            foreach (INetworkObject action in actionObjects.Keys)
+            foreach (INetworkObject networkObject in actionObjects.Keys)
             {
-                if(action is INetworkSyncObject syncObject)
+                if(networkObject is INetworkSyncObject syncObject)
                 {
                     //wywołaj synchronizacje danego instancji
                     syncObject.SendSyncState(transportId);
